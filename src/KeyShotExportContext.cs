@@ -639,10 +639,10 @@ namespace KeyShotExporter
 
 		public RenderNodeAction OnLinkBegin(LinkNode node)
 		{
-			// Pushed before the group is named, so GetCurrentElementName resolves the current
-			// element against the linked document.
-			documentStack.Push(node.GetDocument());
+			// The group is named before the linked document is pushed, so GetCurrentElementName
+			// resolves the link element in the document that holds it.
 			addGroup(GetCurrentElementName());
+			documentStack.Push(node.GetDocument());
 			insertTransform(node.GetTransform());
 			return RenderNodeAction.Proceed;
 		}
