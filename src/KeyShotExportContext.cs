@@ -417,7 +417,7 @@ namespace KeyShotExporter
 			XYZ eye = northTransform.OfPoint(orientation.EyePosition);
 			XYZ forward = northTransform.OfVector(orientation.ForwardDirection);
 			XYZ up = northTransform.OfVector(orientation.UpDirection);
-			SceneApiWrapper.setCamera((float)eye.X, (float)eye.Y, (float)eye.Z, (float)forward.X, (float)forward.Y, (float)forward.Z, (float)up.X, (float)up.Y, (float)up.Z, !isParallel, fov);
+			SceneApiWrapper.setCamera((float)eye.X, (float)eye.Y, (float)eye.Z, (float)forward.X, (float)forward.Y, (float)forward.Z, (float)up.X, (float)up.Y, (float)up.Z, isParallel, fov);
 
 			return RenderNodeAction.Proceed;
 		}

@@ -179,7 +179,7 @@ public class Jobs
         Assert.Equal(Result.Succeeded, Click("Export", Sample, SaveAs(file), Options(1, compass: false)));
         string[] scene = File.ReadAllLines(file);
         Assert.Equal("openFile " + file, scene[0]);
-        Assert.StartsWith("setCamera 5 5 20 0 0 -1 0 1 0 0 ", scene[1]);
+        Assert.StartsWith("setCamera 5 5 20 0 0 -1 0 1 0 1 ", scene[1]);
         Assert.Equal("closeFile", scene.Last());
     }
 
@@ -237,8 +237,8 @@ public class Jobs
     {
         string north = "transform 6.12323e-17 1 0 0 -1 6.12323e-17 0 0 0 0 1 0 0 0 0 1";
         string[] turned = Render(), plain = Render(compass: false);
-        Assert.Equal("setCamera 10 10 5 -0.6 -0.6 -0.5 -0.4 -0.4 0.8 1 36.8699 56.3099 51.3402 26.5651", turned[1]);
-        Assert.Equal("setCamera 10 -10 5 -0.6 0.6 -0.5 -0.4 0.4 0.8 1 36.8699 56.3099 51.3402 26.5651", plain[1]);
+        Assert.Equal("setCamera 10 10 5 -0.6 -0.6 -0.5 -0.4 -0.4 0.8 0 36.8699 56.3099 51.3402 26.5651", turned[1]);
+        Assert.Equal("setCamera 10 -10 5 -0.6 0.6 -0.5 -0.4 0.4 0.8 0 36.8699 56.3099 51.3402 26.5651", plain[1]);
         int depth = 0, outermost = 0;
         foreach (string line in turned)
         {

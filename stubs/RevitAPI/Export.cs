@@ -42,7 +42,7 @@ namespace Autodesk.Revit.DB
     public class ViewNode : RenderNode
     {
         readonly View3D view;
-        internal ViewNode(View3D view) { this.view = view; NodeName = view.Name; }
+        internal ViewNode(View3D view) { this.view = view; }
         public ElementId ViewId { get { return view.Id; } }
 
         public CameraInfo GetCameraInfo()
