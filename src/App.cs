@@ -408,6 +408,7 @@ namespace KeyShotExporter
             // proceeds.
             if (DialogResult.Cancel == form.ShowDialog())
             {
+                form.Dispose();
                 return Result.Cancelled;
             }
 
@@ -420,6 +421,7 @@ namespace KeyShotExporter
             if (0 == count)
             {
                 message = "No views selected.";
+                form.Dispose();
                 return Result.Cancelled;
             }
 
@@ -427,10 +429,11 @@ namespace KeyShotExporter
             // path and options.
             foreach (int i in indices)
             {
-                // The dialog is not disposed, so its checkbox state can still be read after
-                // ShowDialog returns.
+                // The dialog is disposed only after the loop, so its checkbox state can still be
+                // read after ShowDialog returns.
                 ExportView3D(document, selectableViews[i], path, exportRpc, form.transformToCompass());
             }
+            form.Dispose();
 
             return Result.Succeeded;
         }

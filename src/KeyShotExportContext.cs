@@ -83,9 +83,11 @@ namespace KeyShotExporter
 		/// </summary>
 		Dictionary<KeyValuePair<ElementId, DistributionOfNormals>, PolyMesh> materialMeshMap = new Dictionary<KeyValuePair<ElementId, DistributionOfNormals>, PolyMesh>();
 		/// <summary>
-		/// Material ids already sent, so each material is defined only once per export.
+		/// Renderer ids of the materials already sent, keyed by document and material id, so each
+		/// material is defined only once per export and a linked model's material never takes the
+		/// id of another model's.
 		/// </summary>
-		HashSet<int> usedMaterials = new HashSet<int>();
+		Dictionary<KeyValuePair<Document, int>, int> usedMaterials = new Dictionary<KeyValuePair<Document, int>, int>();
 
 
 		/// <summary>
@@ -241,7 +243,7 @@ namespace KeyShotExporter
 			}else {
 				// Loose element geometry gets its own category group. The group is opened and
 				// closed around each polymesh.
-				if (inInstance == false && CurrentElement.Category != null) {
+				if (inInstance == false && CurrentElement?.Category != null) {
 					addGroup(CurrentElement.Category.Name);
 				}
 
@@ -273,7 +275,7 @@ namespace KeyShotExporter
 
 				SceneApiWrapper.endTriangleObject();
 
-				if (inInstance == false && CurrentElement.Category != null) {
+				if (inInstance == false && CurrentElement?.Category != null) {
 					endGroup();
 				}
 			}
@@ -290,19 +292,22 @@ namespace KeyShotExporter
 		}
 
 		/// <summary>
-		/// Must run before the polymeshes it applies to, because currentMaterialId is read in
-		/// OnPolymesh.
+		/// Must run before the polymeshes it applies to, because currentMaterialId, the material's
+		/// renderer id, is read in OnPolymesh.
 		/// </summary>
 		public void OnMaterial(MaterialNode node)
 		{
-			currentMaterialId = node.MaterialId;
-			if (usedMaterials.Contains(currentMaterialId.IntegerValue))
+			KeyValuePair<Document, int> key = new KeyValuePair<Document, int>(currentDocument, node.MaterialId.IntegerValue);
+			if (usedMaterials.ContainsKey(key))
 			{
+				currentMaterialId = new ElementId(usedMaterials[key]);
 				return;
 			}
-			Material mat = currentDocument.GetElement(currentMaterialId) as Material;
-			addMaterial(mat);
-			usedMaterials.Add(currentMaterialId.IntegerValue);
+			Material mat = currentDocument.GetElement(node.MaterialId) as Material;
+			// An id already taken by another model's material is replaced by a new negative one.
+			usedMaterials.Add(key, usedMaterials.ContainsValue(key.Value) ? -2 - usedMaterials.Count : key.Value);
+			currentMaterialId = new ElementId(usedMaterials[key]);
+			addMaterial(mat, currentMaterialId.IntegerValue);
 		}
 
 		string GetMaterialName(ElementId materialId)
@@ -538,7 +543,7 @@ namespace KeyShotExporter
 			materialMeshMap.Clear();
 		}
 		
-		void addMaterial(Material mat) {
+		void addMaterial(Material mat, int id) {
             if (mat == null) return;
             double emissive = 0;
             double color_temperature = 0;
@@ -591,36 +596,36 @@ namespace KeyShotExporter
 			// Any positive self-illumination luminance makes the material emissive, whatever its
 			// class.
 			if (emissive > 0) {
-				SceneApiWrapper.setEmissive(mat.Id.IntegerValue, mat.Name);
+				SceneApiWrapper.setEmissive(id, mat.Name);
 			} else {
 				// The class string is matched exactly, so unknown or localized class names fall
 				// back to the diffuse material.
 				if (mat.MaterialClass == "Metal") {
-					SceneApiWrapper.setMetal(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setMetal(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Plastic") {
-					SceneApiWrapper.setPlastic(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setPlastic(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Glass") {
 					// Glass is always sent as white.
-					SceneApiWrapper.setGlass(mat.Id.IntegerValue, mat.Name, 1.0f, 1.0f, 1.0f);
+					SceneApiWrapper.setGlass(id, mat.Name, 1.0f, 1.0f, 1.0f);
 				} else if (mat.MaterialClass == "Concrete") {
-					SceneApiWrapper.setDiffuse(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else if(mat.MaterialClass == "Miscellaneous") {
-                    SceneApiWrapper.setDiffuse(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+                    SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
                 } else if (mat.MaterialClass == "Wood") {
-					SceneApiWrapper.setDiffuse(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Paint") {
-					SceneApiWrapper.setDiffuse(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Stone") {
-					SceneApiWrapper.setDiffuse(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Leather") {
-					SceneApiWrapper.setPlastic(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setPlastic(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Ceramic") {
-					SceneApiWrapper.setDiffuse(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Fabric") {
-					SceneApiWrapper.setDiffuse(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				} else {
 					//Generic otherwise
-					SceneApiWrapper.setDiffuse(mat.Id.IntegerValue, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
 				}
 			}
 		}
@@ -634,7 +639,8 @@ namespace KeyShotExporter
 			for (int i=0; i< times; i++) {
 				endGroup();
 			}
-			inInstance = false;
+			// Still inside the instance that holds a nested one.
+			inInstance = groupStack.Count > 0;
 		}
 
 		public RenderNodeAction OnLinkBegin(LinkNode node)
@@ -768,7 +774,8 @@ namespace KeyShotExporter
 
 		public void OnLight(LightNode node) {
 			// Any failure in light conversion is swallowed, so one bad fixture does not stop the
-			// export. A group opened before the exception stays open.
+			// export. A group opened before the exception is closed.
+			int openGroups = groupSize;
 			try {
 				LightType lightType = LightType.GetLightTypeFromInstance(currentDocument, CurrentElement.Id);
 
@@ -785,16 +792,17 @@ namespace KeyShotExporter
 				getLightColor(ref lightColor, lightType.GetInitialColor().TemperatureValue);
 
                 // IES profiles are written into the renderer's texture folder, read from the
-                // registry, and the light returns early without adding a shape light.
+                // registry, and the light returns early without adding a shape light. With no
+                // folder registered, the light is sent by its shape.
                 if (dist is PhotometricWebLightDistribution) {
                     PhotometricWebLightDistribution d = (dist as PhotometricWebLightDistribution);
 					string fileName = d.PhotometricWebFile;
 
 					AssetPropertyString photometricWebFile = (node.GetAsset()["lightProfileCacheData"] as AssetPropertyString);
-					if (photometricWebFile != null) {
+					string dir = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Luxion\\KeyShot 6", "ResourceFolder", "");
+					if (photometricWebFile != null && !string.IsNullOrEmpty(dir)) {
 
-						byte[] encodedBytes = Encoding.Unicode.GetBytes(photometricWebFile.Value);
-						string dir = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Luxion\\KeyShot 6", "ResourceFolder", "");
+						byte[] encodedBytes = Encoding.UTF8.GetBytes(photometricWebFile.Value);
 						dir += "/textures/";
 						File.WriteAllBytes(dir + fileName, encodedBytes);
 						SceneApiWrapper.addIesLight(GetCurrentElementName(), dir + fileName);
@@ -834,7 +842,9 @@ namespace KeyShotExporter
 
 				endGroup();
             }catch(Exception) {
-
+				if (groupSize > openGroups) {
+					endGroup();
+				}
             }
 		}	
 	}

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Autodesk.Revit.UI;
 using Host;
@@ -216,7 +217,7 @@ public class Jobs
             "setMetal 31 Steel 0.8 0.8 1", "setPlastic 32 Seat 1 0 0", "beginTriangleObject Chair 1", "addTriangle 0 1 2", "addTriangle 3 4 5",
         }, From(scene, "beginGroup Furniture", 10));
         Assert.Equal(new[] { "addVertex 1 1 1", "setMaterial 32", "endTriangleObject", "endGroup", "endGroup", "endGroup" }, From(scene, "addVertex 1 1 1", 6));
-        Assert.Equal(new[] { "beginGroup Garage", identity, "transform 1 0 0 0 0 1 0 0 0 0 1 0 20 0 0 1", "setDiffuse 50 Concrete 0.705882 0.705882 0.705882", "beginGroup Walls" }, From(scene, "beginGroup Garage", 5));
+        Assert.Equal(new[] { "beginGroup Garage", identity, "transform 1 0 0 0 0 1 0 0 0 0 1 0 20 0 0 1", "setDiffuse -7 Concrete 0.705882 0.705882 0.705882", "beginGroup Walls" }, From(scene, "beginGroup Garage", 5));
         Assert.Equal(scene.Count(l => l.StartsWith("beginGroup ")), scene.Count(l => l == "endGroup"));
     }
 
@@ -229,14 +230,17 @@ public class Jobs
         Assert.Contains("setGlass 33 Window 1 1 1", scene);
         Assert.Contains("setDiffuse 30 Oak 0.6 0.4 0.2", scene);
         Assert.Contains("setEmissive 34 Bulb", scene);
-        Assert.Contains("setDiffuse 50 Concrete 0.705882 0.705882 0.705882", scene);
+        // The linked model's Concrete has the id of the host's Oak: it is sent under an id of its own.
+        Assert.Contains("setDiffuse -7 Concrete 0.705882 0.705882 0.705882", scene);
+        Assert.Contains("setMaterial -7", From(scene, "beginTriangleObject Garage Wall", 10));
     }
 
     [Fact]
     public void TheCameraAndOnlyTheOutermostGroupsTurnToTheCompass()
     {
-        string north = "transform 6.12323e-17 1 0 0 -1 6.12323e-17 0 0 0 0 1 0 0 0 0 1";
-        string[] turned = Render(), plain = Render(compass: false);
+        // cos(π/2) differs past its fourth digit between maths libraries.
+        string north = "transform 6.123e-17 1 0 0 -1 6.123e-17 0 0 0 0 1 0 0 0 0 1";
+        string[] turned = Render().Select(l => Regex.Replace(l, @"(6\.123)\d*(e-17)", "$1$2")).ToArray(), plain = Render(compass: false);
         Assert.Equal("setCamera 10 10 5 -0.6 -0.6 -0.5 -0.4 -0.4 0.8 0 36.8699 56.3099 51.3402 26.5651", turned[1]);
         Assert.Equal("setCamera 10 -10 5 -0.6 0.6 -0.5 -0.4 0.4 0.8 0 36.8699 56.3099 51.3402 26.5651", plain[1]);
         int depth = 0, outermost = 0;
@@ -259,7 +263,28 @@ public class Jobs
         Assert.Contains("addLineLight Strip 80 1.2 1e-05", scene);
         Assert.Contains("addLineLight Panel 40 0.6 0.3", scene);
         Assert.Contains("addIesLight Spot " + Renderer + "/textures/spot.ies", scene);
-        Assert.Equal("IESNA:LM-63-2002", File.ReadAllText(Renderer + "/textures/spot.ies", Encoding.Unicode));
+        Assert.Equal("IESNA:LM-63-2002", File.ReadAllText(Renderer + "/textures/spot.ies", Encoding.ASCII));
+    }
+
+    [Fact]
+    public void APhotometricLightThatCannotGoToTheRenderersTexturesLeavesTheSceneWhole()
+    {
+        const string key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Luxion\KeyShot 6";
+        try
+        {
+            // The folder has no textures: the profile is not written and the light's group is closed all the same.
+            Registry.SetValue(key, "ResourceFolder", Renderer + "/none");
+            string[] scene = Render();
+            Assert.DoesNotContain(scene, l => l.StartsWith("addIesLight "));
+            Assert.Equal(scene.Count(l => l.StartsWith("beginGroup ")), scene.Count(l => l == "endGroup"));
+            // No folder registered: the light is sent by its shape.
+            Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Luxion\KeyShot 6", true).DeleteValue("ResourceFolder");
+            Assert.Single(Render(), l => l.StartsWith("addPointLight Spot 60 "));
+        }
+        finally
+        {
+            Registry.SetValue(key, "ResourceFolder", Renderer);
+        }
     }
 
     [Fact]
