@@ -30,7 +30,7 @@ namespace KeyShotExporter
         public static string getCurrentDirectory()
         {
             string path = Assembly.GetExecutingAssembly().CodeBase;
-            UriBuilder uri = new UriBuilder(path); ;
+            UriBuilder uri = new UriBuilder(path);
             string unescapedPath = Uri.UnescapeDataString(uri.Path);
             return Path.GetDirectoryName(unescapedPath);
         }
@@ -234,7 +234,7 @@ namespace KeyShotExporter
             string curDir = getCurrentDirectory();
             // The bridge library must sit in the same folder as this assembly. If it fails to
             // load, setup returns before resolving anything, so every delegate stays null.
-            pDll = NativeMethods.LoadLibrary(@curDir + @"/keyshot_revit_sceneapi_dll.dll");
+            pDll = NativeMethods.LoadLibrary(curDir + @"/keyshot_revit_sceneapi_dll.dll");
             if (pDll == IntPtr.Zero)
             {
                 return false;
@@ -489,9 +489,9 @@ namespace KeyShotExporter
         public IList<int> GetCheckedViewsIndices()
         {
             IList<int> list = new List<int>(lstViews.SelectedIndices.Count);
-            foreach (int indice in lstViews.SelectedIndices)
+            foreach (int index in lstViews.SelectedIndices)
             {
-                list.Add(indice);
+                list.Add(index);
             }
             return list;
         }
