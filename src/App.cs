@@ -443,10 +443,10 @@ namespace KeyShotExporter
           View3D view3D,
           String path,
           Boolean exportRpc,
-          Boolean tranformCompass
+          Boolean transformCompass
         )
         {
-            KeyShotExportContext keyShotExportContext = new KeyShotExportContext(document, path, exportRpc, tranformCompass);
+            KeyShotExportContext keyShotExportContext = new KeyShotExportContext(document, path, exportRpc, transformCompass);
             CustomExporter customExporter = new CustomExporter(document, keyShotExportContext);
             // The export carries on past element errors rather than aborting the whole view.
             customExporter.ShouldStopOnError = false;

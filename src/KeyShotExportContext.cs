@@ -105,15 +105,15 @@ namespace KeyShotExporter
 		Dictionary<uint, ElementId> polymeshToMaterialId = new Dictionary<uint, ElementId>();
 
 
-		bool tranformCompass = true;
+		bool transformCompass = true;
 		Transform northTransform = Transform.Identity;
 		
-		public KeyShotExportContext(Document document, string path, bool exportRpc, bool tranformCompass)
+		public KeyShotExportContext(Document document, string path, bool exportRpc, bool transformCompass)
 		{
 			this.path = path;
 			documentStack.Push(document);
 			this.exportRpc = exportRpc;
-			this.tranformCompass = tranformCompass;
+			this.transformCompass = transformCompass;
 		}
         
 		/// <summary>
@@ -124,7 +124,7 @@ namespace KeyShotExporter
 			SceneApiWrapper.beginGroup(name);
 			// The north rotation is set on the outermost group so that all nested content inherits
 			// it once. Applying it deeper would rotate twice.
-			if (groupSize == 0) { // apply trnasform to the very first group only
+			if (groupSize == 0) { // apply transform to the very first group only
 				insertTransform(northTransform);
 			}
 			groupSize++;
@@ -160,7 +160,7 @@ namespace KeyShotExporter
 			SceneApiWrapper.connected = true;
 
             // compass transform
-            if (tranformCompass) {
+            if (transformCompass) {
 				ProjectPosition pos = currentDocument.ActiveProjectLocation.get_ProjectPosition(XYZ.Zero);
 				// Rotates about Z by the project angle plus a quarter turn. For example, an angle
 				// of 0 gives a 90° rotation. The same transform is applied to the camera in
