@@ -4,7 +4,6 @@ using Autodesk.Revit.Utility;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Lighting;
 using Autodesk.Revit.DB.Structure;
-using RenderingInfo = Autodesk.Revit.DB.RenderingSettings;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Linq;
@@ -390,8 +389,6 @@ namespace KeyShotExporter
 		{
 			if (!SceneApiWrapper.connected) return RenderNodeAction.Skip;
 			View3D view = currentDocument.GetElement(node.ViewId) as View3D;
-			
-			string name = view.ViewName;
 
 			//Set perspective
 			ViewOrientation3D orientation = view.GetOrientation();
@@ -415,8 +412,6 @@ namespace KeyShotExporter
                 // a*180/π/2... for example, a half-angle of π/4 gives 45*... 0.5*(0.5)*180 = 45.
                 fov[i] = 0.5f * (fov[i] / (float)(Math.PI/2.0)) * 180.0f;
 			}
-
-			RenderingInfo renderingInfo = view.GetRenderingSettings();
 
 			// The camera goes through the same north rotation as the geometry.
 			XYZ eye = northTransform.OfPoint(orientation.EyePosition);
@@ -471,8 +466,6 @@ namespace KeyShotExporter
 			}
 
 			FamilySymbol cat = currentDocument.GetElement(groupTypeId) as FamilySymbol;
-			int hash = node.GetHashCode();
-			Element instanceElement = currentDocument.GetElement(node.GetSymbolId());
 			// Parents are pushed first so that groups open from the outermost category inward.
 			Stack<Category> categories = new Stack<Category>();
 
@@ -562,13 +555,9 @@ namespace KeyShotExporter
 						}
 					}
 				}
-				List<AssetProperty> lit = new List<AssetProperty>();
-
 				//Iterate through the properties of the asset
 				for (int idx = 0; idx < asset.Size; idx++) {
 					AssetProperty assetProperty = asset[idx];
-
-					lit.Add(assetProperty);
 					if (assetProperty.Name == "generic_self_illum_color_temperature") {
 						PropertyInfo pp = assetProperty.GetType().GetProperty("Value");
 						if (assetProperty is AssetPropertyDouble) {

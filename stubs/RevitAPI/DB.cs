@@ -224,11 +224,9 @@ namespace Autodesk.Revit.DB
 
     public class View3D : View
     {
-        public string ViewName { get { return Name; } }
         public bool CanBePrinted { get { return (bool?)X.Attribute("Printable") ?? true; } }
         public bool IsTemplate { get { return (bool?)X.Attribute("Template") ?? false; } }
         public ViewOrientation3D GetOrientation() { return new ViewOrientation3D(XYZ.Read(X, "Eye"), XYZ.Read(X, "Up"), XYZ.Read(X, "Forward")); }
-        public RenderingSettings GetRenderingSettings() { return new RenderingSettings(); }
     }
 
     public class ViewOrientation3D
@@ -243,10 +241,6 @@ namespace Autodesk.Revit.DB
         public XYZ EyePosition { get; }
         public XYZ UpDirection { get; }
         public XYZ ForwardDirection { get; }
-    }
-
-    public class RenderingSettings
-    {
     }
 
     public class ElementSet
