@@ -407,9 +407,9 @@ namespace KeyShotExporter
 			fov[1] = (float)(Math.Atan((cameraInfo.VerticalExtent + (cameraInfo.UpOffset * 2.0)) * aspectRatio * 0.5f / cameraInfo.TargetDistance));
 			fov[2] = (float)(Math.Atan((cameraInfo.HorizontalExtent + (cameraInfo.RightOffset * 2.0)) * 0.5f / cameraInfo.TargetDistance));
 			fov[3] = (float)(Math.Atan((cameraInfo.VerticalExtent - (cameraInfo.UpOffset*2.0)) * aspectRatio * 0.5f / cameraInfo.TargetDistance));
-			for (int i=0; i<4; i++) {
-                // The radian value is converted to degrees and halved: (a/(π/2))*0.5*180 equals
-                // a*180/π/2... for example, a half-angle of π/4 gives 45*... 0.5*(0.5)*180 = 45.
+			for (int i=0; i<fov.Length; i++) {
+                // The radian value is converted to degrees: (a/(π/2))*0.5*180 equals a*180/π, so
+                // a half-angle of π/4 gives 45.
                 fov[i] = 0.5f * (fov[i] / (float)(Math.PI/2.0)) * 180.0f;
 			}
 
@@ -686,7 +686,7 @@ namespace KeyShotExporter
 		/// </summary>
 		private void lux_temperature_to_xyz(double T, ref double[] xyz) {
 			double x = 0, y = 0, z = 0;
-			for (int i = 0; i < 40; i++) {
+			for (int i = 0; i < lux_spectral_wavelength.Length; i++) {
 				double wavelength = lux_spectral_wavelength[i];
                 double Me = lux_eval_blackbody(wavelength, T);
 
@@ -710,16 +710,14 @@ namespace KeyShotExporter
 			double[] xyz = new double[3];
 			lux_temperature_to_xyz(kelvin, ref xyz);
 
-			double[] mXYZFinal1 = xyz;
-
 			double[] mXYZFinal = new double[3];
-			double num = 50.0;
+			double luminance = 50.0;
 
 			// Chromaticity is turned back into XYZ with a fixed luminance of Y=50, then scaled to
 			// 0..1 below. The result divides by y, so y must not be zero.
-			mXYZFinal[0] = (mXYZFinal1[0] * num) / mXYZFinal1[1];
-			mXYZFinal[1] = num;
-			mXYZFinal[2] = ((((1 - mXYZFinal1[0]) - mXYZFinal1[1]) * num) / mXYZFinal1[1]);
+			mXYZFinal[0] = (xyz[0] * luminance) / xyz[1];
+			mXYZFinal[1] = luminance;
+			mXYZFinal[2] = ((((1 - xyz[0]) - xyz[1]) * luminance) / xyz[1]);
 
 
 			double X = mXYZFinal[0] / 100.0f; //X from 0 to  95.047      (Observer = 2°, Illuminant = D65)
@@ -738,19 +736,19 @@ namespace KeyShotExporter
 			if (R > 0.0031308) {
 				nR = (1.055 * Math.Pow(R, (1.0 / 2.4)) - 0.055);
 			} else {
-				nR = 12.92 * (double)R;
+				nR = 12.92 * R;
 			}
 
 			if (G > 0.0031308) {
 				nG = (1.055 * Math.Pow(G, (1.0 / 2.4)) - 0.055);
 			} else {
-				nG = 12.92 * (double)G;
+				nG = 12.92 * G;
 			}
 
 			if (B > 0.0031308) {
 				nB = (1.055 * Math.Pow(B, (1.0 / 2.4)) - 0.055);
 			} else {
-				nB = 12.92 * (double)B;
+				nB = 12.92 * B;
 			}
 			nR = Math.Min(nR, 1.0);
 			nG = Math.Min(nG, 1.0);
