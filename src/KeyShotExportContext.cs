@@ -465,26 +465,26 @@ namespace KeyShotExporter
 				instanceids.Add(groupTypeId.IntegerValue, 1);
 			}
 
-			FamilySymbol cat = currentDocument.GetElement(groupTypeId) as FamilySymbol;
+			FamilySymbol symbol = currentDocument.GetElement(groupTypeId) as FamilySymbol;
 			// Parents are pushed first so that groups open from the outermost category inward.
 			Stack<Category> categories = new Stack<Category>();
 
-            Category cc = CurrentElement.Category;
-			while (cc != null)
+            Category category = CurrentElement.Category;
+			while (category != null)
 			{
-				categories.Push(cc);
-                cc = cc.Parent;
+				categories.Push(category);
+                category = category.Parent;
 			}
 			// Stores the count before the groups are opened so that OnInstanceEnd can close
 			// exactly these groups plus the family group.
 			groupStack.Push(categories.Count);
 			while (categories.Count > 0)
 			{
-				cc = categories.Pop();
-				addGroup(cc.Name);
+				category = categories.Pop();
+				addGroup(category.Name);
 			}
 			// Falls back to the element name when the symbol is not a FamilySymbol.
-			addGroup(cat != null ? cat.FamilyName : GetCurrentElementName());
+			addGroup(symbol != null ? symbol.FamilyName : GetCurrentElementName());
 			insertTransform(node.GetTransform());
 
 			return RenderNodeAction.Proceed; 
