@@ -455,17 +455,17 @@ namespace KeyShotExporter
 			insertMeshes();
 			inInstance = true;
 
-			ElementId groupTypeId = node.GetSymbolId();
-			if (instanceids.ContainsKey(groupTypeId.IntegerValue))
+			ElementId symbolId = node.GetSymbolId();
+			if (instanceids.ContainsKey(symbolId.IntegerValue))
 			{
-				instanceids[groupTypeId.IntegerValue] += 1;
+				instanceids[symbolId.IntegerValue] += 1;
 			}
 			else
 			{
-				instanceids.Add(groupTypeId.IntegerValue, 1);
+				instanceids.Add(symbolId.IntegerValue, 1);
 			}
 
-			FamilySymbol symbol = currentDocument.GetElement(groupTypeId) as FamilySymbol;
+			FamilySymbol symbol = currentDocument.GetElement(symbolId) as FamilySymbol;
 			// Parents are pushed first so that groups open from the outermost category inward.
 			Stack<Category> categories = new Stack<Category>();
 
