@@ -578,9 +578,9 @@ namespace KeyShotExporter
 				}
 			}
 			// An invalid material color falls back to mid grey (180,180,180).
-			Color diffX = mat.Color;
+			Color diffuse = mat.Color;
 			if (!mat.Color.IsValid) {
-				diffX = new Color(180, 180, 180);
+				diffuse = new Color(180, 180, 180);
 			}
 			// Any positive self-illumination luminance makes the material emissive, whatever its
 			// class.
@@ -590,31 +590,31 @@ namespace KeyShotExporter
 				// The class string is matched exactly, so unknown or localized class names fall
 				// back to the diffuse material.
 				if (mat.MaterialClass == "Metal") {
-					SceneApiWrapper.setMetal(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setMetal(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Plastic") {
-					SceneApiWrapper.setPlastic(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setPlastic(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Glass") {
 					// Glass is always sent as white.
 					SceneApiWrapper.setGlass(id, mat.Name, 1.0f, 1.0f, 1.0f);
 				} else if (mat.MaterialClass == "Concrete") {
-					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else if(mat.MaterialClass == "Miscellaneous") {
-                    SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+                    SceneApiWrapper.setDiffuse(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
                 } else if (mat.MaterialClass == "Wood") {
-					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Paint") {
-					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Stone") {
-					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Leather") {
-					SceneApiWrapper.setPlastic(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setPlastic(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Ceramic") {
-					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else if (mat.MaterialClass == "Fabric") {
-					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				} else {
 					//Generic otherwise
-					SceneApiWrapper.setDiffuse(id, mat.Name, (float)diffX.Red / 255.0f, (float)diffX.Green / 255.0f, (float)diffX.Blue / 255.0f);
+					SceneApiWrapper.setDiffuse(id, mat.Name, diffuse.Red / 255.0f, diffuse.Green / 255.0f, diffuse.Blue / 255.0f);
 				}
 			}
 		}
