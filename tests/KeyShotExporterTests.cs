@@ -18,7 +18,7 @@ using Xunit;
 /// Drives the add-in as the host does: loaded from the bundle by its manifest, a command clicked on the sample
 /// model, each dialog answered as a user would; the bridge stand-in writes what reaches the renderer.
 /// </summary>
-public class Jobs
+public class KeyShotExporterTests
 {
     static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
     static readonly string Manifest = Path.Combine(Root, "KeyShotExporter.addin");
@@ -27,7 +27,7 @@ public class Jobs
     static readonly UIControlledApplication WithoutBridge = new UIControlledApplication(), Ribbon = new UIControlledApplication();
     static readonly string WithoutBridgeOutput;
 
-    static Jobs()
+    static KeyShotExporterTests()
     {
         // The first start in this process runs with the bridge library moved away, before anything loads it.
         string bridge = Path.Combine(Root, "Contents/bin/keyshot_revit_sceneapi_dll.dll");
